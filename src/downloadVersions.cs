@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace simpleCustomerInstall
+{
+    public class downloadVersions
+    {
+        public List<downloadVersionItem> versions { get; set; }
+    }
+}
