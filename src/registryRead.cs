@@ -45,7 +45,7 @@ namespace simpleCustomerInstall {
             // Create a new Registry SafeHandles 
             var privateConstructors = BindingFlags.Instance | BindingFlags.NonPublic;
             var safeRegistryHandleType = typeof(SafeHandleZeroOrMinusOneIsInvalid).Assembly.GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
-            var safeRegistryConstructor = safeRegistryHandleType.GetConstructor(privateConstructors, null, new[] { typeof(IntPtr), typeof(bool) }, null);
+            var safeRegistryConstructor = safeRegistryHandleType.GetConstructor(privateConstructors | BindingFlags.Public, null, new[] { typeof(IntPtr), typeof(bool) }, null);
             var safeHandle = safeRegistryConstructor.Invoke(new object[] { hKey, ownsHandle });
 
             // Create a new Registry key using the private constructor using the above SafeHandle 
