@@ -477,10 +477,10 @@ namespace simpleCustomerInstall
                 }
 
                 currentRead = zip.Read(readBuffer, totalOffset, bufferSize);
-                totalOffset += bufferSize;
+                totalOffset += currentRead;
 
                 totalRead += currentRead;
-            } while (currentRead == bufferSize);
+            } while (currentRead > 0);
 
 
             byte[] readData = new byte[totalRead];

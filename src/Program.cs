@@ -15,8 +15,9 @@ namespace simpleCustomerInstall
             {
                 Application.Run(new InstallerMainWindow());
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message);
             }
         }
     }

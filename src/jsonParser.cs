@@ -46,7 +46,7 @@ namespace simpleCustomerInstall
 
                 if (c == '\"' || c == '\'')
                 {
-                    if (quoteType == 1 && c == '\'')
+                    if (inQuote && quoteType == 1 && c == '\'')
                     {
                         //weve got a quote in JSON quotes -- no need worrying about rest of logic
                     }
@@ -113,6 +113,7 @@ namespace simpleCustomerInstall
 
 
                     string[] tokenComponents = token.Split(columns, 2);
+                    tokenComponents[0] = tokenComponents[0].Trim();
 
                     //key does not come thru unquoted
                     if (tokenComponents[0].StartsWith("\"") || tokenComponents[0].StartsWith("\'"))
@@ -125,7 +126,7 @@ namespace simpleCustomerInstall
 
                     if (tokenComponents.Length > 1)
                     {
-                        returnable.Add(removeQuotes(tokenComponents[0]), removeQuotes(tokenComponents[1]));
+                        returnable.Add(removeQuotes(tokenComponents[0]), removeQuotes(tokenComponents[1].Trim()));
                     }
 
                     tokenStart = i + 1;

@@ -15,7 +15,7 @@ namespace simpleCustomerInstall {
             string subKey,
             int ulOptions,
             int samDesired,
-            out int phkResult);
+            out IntPtr phkResult);
 
         public enum RegWow64Options {
             None = 0,
@@ -26,13 +26,13 @@ namespace simpleCustomerInstall {
         public static RegistryKey _openSubKey(RegistryKey parentKey, string subKeyName, bool writable, RegWow64Options options) {
             if (parentKey == null || _getRegistryKeyHandle(parentKey) == System.IntPtr.Zero) return null;
 
-            int result;
+            IntPtr result;
             int rc = registryRead.RegOpenKeyEx(_getRegistryKeyHandle(parentKey), subKeyName, 0, (int)RegistryRights.ReadKey | (int)options, out result);
             if (rc != 0) {
                 Console.WriteLine("Error getting key");
                 throw new Exception("Exception encountered opening registry key.", new Win32Exception(rc));
             }
-            return _pointerToRegistryKey(new System.IntPtr(result), writable, true);
+            return _pointerToRegistryKey(result, writable, true);
         }
 
         public static IntPtr _getRegistryKeyHandle(RegistryKey registryKey) {

@@ -36,6 +36,8 @@ namespace simpleCustomerInstall
 
             Assert.Equal(plain, HideAndSeek.Reveal2s(cipher, "key"));
             Assert.Equal("", HideAndSeek.Reveal2s(cipher, "another key"));
+            byte[] data = Encoding.UTF8.GetBytes(plain);
+            Assert.Equal(data, HideAndSeek.ReadAllBytes(new ShortReads(data)));
         }
 
         [Fact]
@@ -92,5 +94,11 @@ namespace simpleCustomerInstall
             await echo;
             listener.Stop();
         }
+    }
+
+    class ShortReads : MemoryStream
+    {
+        public ShortReads(byte[] data) : base(data) { }
+        public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 60)); }
     }
 }
