@@ -81,12 +81,12 @@ namespace simpleCustomerInstall
 
                 // Setup a reverser (decryptor) and a stream, pass the cipher bytes through the decryption stream
                 MemoryStream msPlain = new MemoryStream();
-                CryptoStream encStream = new CryptoStream(msPlain, myRijndael.CreateDecryptor(), CryptoStreamMode.Write);
+                CryptoStream decStream = new CryptoStream(msPlain, myRijndael.CreateDecryptor(), CryptoStreamMode.Write);
 
-                encStream.Write(cipherBytes, 0, cipherBytes.Length);
-                encStream.FlushFinalBlock();
+                decStream.Write(cipherBytes, 0, cipherBytes.Length);
+                decStream.FlushFinalBlock();
 
-                // Process as UTF tango string and return the result
+                // Process as UTF-16 string and return the result
                 return Encoding.Unicode.GetString(msPlain.ToArray());
             }
             catch (Exception)
@@ -157,9 +157,9 @@ namespace simpleCustomerInstall
             try
             {
                 //create derived key
-                byte[] DerivedKey = System.Text.Encoding.ASCII.GetBytes(key);
-                MD5CryptoServiceProvider cryptoReplacer = new MD5CryptoServiceProvider();
-                byte[] realKey = cryptoReplacer.ComputeHash(DerivedKey);
+                byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(key);
+                MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+                byte[] realKey = md5.ComputeHash(keyBytes);
 
                 //make rijndael encryptor
                 Rijndael myRijndael = Rijndael.Create();
@@ -168,13 +168,13 @@ namespace simpleCustomerInstall
                 myRijndael.Padding = PaddingMode.PKCS7;
 
                 //take incoming stream, decrypt it, and copy contents into backstream
-                MemoryStream notCipher = new MemoryStream();
-                CopyTo(cipher, notCipher);
-                notCipher.Position = 0;
-                MemoryStream cipherWrapped = new MemoryStream(ReadAllBytes(new CryptoStream(new MemoryStream(Convert.FromBase64String(Encoding.ASCII.GetString(notCipher.ToArray()))) { Position = 0 }, myRijndael.CreateDecryptor(), CryptoStreamMode.Read)));
-                cipherWrapped.Position = 0;
+                MemoryStream cipherText = new MemoryStream();
+                CopyTo(cipher, cipherText);
+                cipherText.Position = 0;
+                MemoryStream compressedPlain = new MemoryStream(ReadAllBytes(new CryptoStream(new MemoryStream(Convert.FromBase64String(Encoding.ASCII.GetString(cipherText.ToArray()))) { Position = 0 }, myRijndael.CreateDecryptor(), CryptoStreamMode.Read)));
+                compressedPlain.Position = 0;
 
-                GZipStream decZippedBytes = new GZipStream(cipherWrapped, CompressionMode.Decompress, false);
+                GZipStream decZippedBytes = new GZipStream(compressedPlain, CompressionMode.Decompress, false);
 
                 MemoryStream realDecZippedBytes = new MemoryStream();
                 CopyTo(decZippedBytes, realDecZippedBytes);
@@ -202,11 +202,11 @@ namespace simpleCustomerInstall
                 }
 
                 //clean up before returning
-                MemoryStream zippedBytes = new MemoryStream();
-                CopyTo(realDecZippedBytes, zippedBytes);
-                zippedBytes.Position = 0;
+                MemoryStream plainStream = new MemoryStream();
+                CopyTo(realDecZippedBytes, plainStream);
+                plainStream.Position = 0;
 
-                return zippedBytes;
+                return plainStream;
             }
             catch (Exception)
             {
@@ -229,9 +229,9 @@ namespace simpleCustomerInstall
             try
             {
                 //create derived key
-                byte[] DerivedKey = System.Text.Encoding.ASCII.GetBytes(key);
-                MD5CryptoServiceProvider cryptoReplacer = new MD5CryptoServiceProvider();
-                byte[] realKey = cryptoReplacer.ComputeHash(DerivedKey);
+                byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(key);
+                MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+                byte[] realKey = md5.ComputeHash(keyBytes);
 
                 //make rijndael encryptor
                 Rijndael myRijndael = Rijndael.Create();
@@ -296,9 +296,9 @@ namespace simpleCustomerInstall
             {
                 MemoryStream plainStream = new MemoryStream(Encoding.UTF8.GetBytes(plain));
                 plainStream.Position = 0;
-                MemoryStream xyz = Hide2(plainStream, key);
+                MemoryStream cipherStream = Hide2(plainStream, key);
                 plainStream.Close();
-                return Encoding.ASCII.GetString(xyz.ToArray());
+                return Encoding.ASCII.GetString(cipherStream.ToArray());
             }
             catch (Exception)
             {
