@@ -244,13 +244,13 @@ namespace simpleCustomerInstall
 
                 byte[] dateBytes = System.Text.Encoding.ASCII.GetBytes(dateString);
 
-                Stream plainStream = new MemoryStream();
+                MemoryStream plainStream = new MemoryStream();
                 plainStream.Write(dateBytes, 0, dateBytes.Length);
                 CopyTo(plain, plainStream);
 
                 plainStream.Position = 0;
 
-                byte[] plainBytes = ((MemoryStream)plainStream).ToArray();
+                byte[] plainBytes = plainStream.ToArray();
 
                 MemoryStream compressedPlainText = new MemoryStream();
                 GZipStream zipCompressor = new GZipStream(compressedPlainText, CompressionMode.Compress, false);
@@ -269,9 +269,7 @@ namespace simpleCustomerInstall
 
                 String base64EncodedCipher = Convert.ToBase64String(msCipher.ToArray());
 
-                MemoryStream returnVal = new MemoryStream(Encoding.ASCII.GetBytes(base64EncodedCipher)) { Position = 0 };
-
-                return returnVal;
+                return new MemoryStream(Encoding.ASCII.GetBytes(base64EncodedCipher)) { Position = 0 };
             }
             catch (Exception)
             {
@@ -461,7 +459,6 @@ namespace simpleCustomerInstall
         {
             int bufferSize = 100;
             byte[] readBuffer = new byte[bufferSize];
-            int totalOffset = 0;
             int currentRead = 0;
             int totalRead = 0;
 
@@ -476,9 +473,7 @@ namespace simpleCustomerInstall
                     readBuffer = biggerReadBuffer;
                 }
 
-                currentRead = zip.Read(readBuffer, totalOffset, bufferSize);
-                totalOffset += currentRead;
-
+                currentRead = zip.Read(readBuffer, totalRead, bufferSize);
                 totalRead += currentRead;
             } while (currentRead > 0);
 
@@ -521,9 +516,7 @@ namespace simpleCustomerInstall
 
                 WebResponse resp = req.GetResponse();
 
-                Stream s = resp.GetResponseStream();
-
-                return s;
+                return resp.GetResponseStream();
             }
             catch (Exception e)
             {

@@ -24,7 +24,7 @@ namespace simpleCustomerInstall {
         }
 
         public static RegistryKey _openSubKey(RegistryKey parentKey, string subKeyName, bool writable, RegWow64Options options) {
-            if (parentKey == null || _getRegistryKeyHandle(parentKey) == System.IntPtr.Zero) return null;
+            if (parentKey == null || _getRegistryKeyHandle(parentKey) == IntPtr.Zero) return null;
 
             IntPtr result;
             int rc = registryRead.RegOpenKeyEx(_getRegistryKeyHandle(parentKey), subKeyName, 0, (int)RegistryRights.ReadKey | (int)options, out result);
@@ -50,9 +50,7 @@ namespace simpleCustomerInstall {
 
             // Create a new Registry key using the private constructor using the above SafeHandle 
             var registryKeyConstructor = typeof(RegistryKey).GetConstructor(privateConstructors, null, new[] { safeRegistryHandleType, typeof(bool) }, null);
-            var registryKey = (RegistryKey)registryKeyConstructor.Invoke(new object[] { safeHandle, writable });
-
-            return registryKey;
+            return (RegistryKey)registryKeyConstructor.Invoke(new object[] { safeHandle, writable });
         }
 
         private enum RegistryRights {
