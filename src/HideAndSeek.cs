@@ -39,7 +39,7 @@ namespace simpleCustomerInstall
                 MemoryStream msCipher = new MemoryStream();
                 CryptoStream encStream = new CryptoStream(msCipher, myRijndael.CreateEncryptor(), CryptoStreamMode.Write);
 
-                //  Pass data through the crypto stream and accumulate in the cihpher text string
+                //  Pass data through the crypto stream and accumulate in the cipher text string
                 encStream.Write(plainBytes, 0, plainBytes.Length);
                 encStream.FlushFinalBlock();
 
@@ -307,7 +307,7 @@ namespace simpleCustomerInstall
 
         /// <summary>
         /// 
-        /// Decrypts a base64 string containing a gzipped cyipher (trimmed of date) and returns the plakntext equivalent
+        /// Decrypts a base64 string containing a gzipped cipher (trimmed of date) and returns the plaintext equivalent
         /// 
         /// converts base64 to ascii to utf8 in that order as part of the process
         /// </summary>

@@ -57,25 +57,25 @@ namespace simpleCustomerInstall
                         //      zero prev. char is not escape
                         //      one . prev. char is escape
                         //      two . NOT ESCAPE, but the previous was
-                        //      odd number = escapsed
+                        //      odd number = escaped
                         //      even number = not
-                        bool escapsed = false;
+                        bool escaped = false;
                         if (inQuote)
                         {
                             for (int e = 1; jsonObject[i - e] == '\\'; e++)
                             {
-                                if (escapsed)
+                                if (escaped)
                                 {
-                                    escapsed = false;
+                                    escaped = false;
                                 }
                                 else
                                 {
-                                    escapsed = true;
+                                    escaped = true;
                                 }
                             }
                         }
 
-                        if (i == 0 || !inQuote || !escapsed)
+                        if (i == 0 || !inQuote || !escaped)
                         {
                             if (inQuote)
                             {
@@ -109,10 +109,10 @@ namespace simpleCustomerInstall
                         i++;
                     }
 
-                    char[] columns = {':'};
+                    char[] colon = {':'};
 
 
-                    string[] tokenComponents = token.Split(columns, 2);
+                    string[] tokenComponents = token.Split(colon, 2);
                     tokenComponents[0] = tokenComponents[0].Trim();
 
                     //key does not come thru unquoted
